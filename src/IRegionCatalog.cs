@@ -1,0 +1,9 @@
+using System;
+
+namespace Melmedex.DataInterfaces
+{
+    public interface IRegionCatalog
+    {
+        IntPtr Component { get; }
+    }
+}

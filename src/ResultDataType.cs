@@ -1,0 +1,10 @@
+namespace Melmedex.Study.Core.Common.Post
+{
+    public enum ResultDataType
+    {
+        NoneOrUnknown,
+        NodeScoped,
+        ElementScoped,
+        AtIntegrationPoints
+    }
+}
