@@ -109,7 +109,10 @@ void CreateVolumeFromOneOrMoreResult(char *exportToFileName, L *packed, char *pa
     }
     FILE *out = fopen(file = text(exportToFileName), "w");
     if (!out)
-        return error(*errors, "Cannot write volume file '%s'", file, 0);
+    {
+        error(*errors, "Cannot write volume file '%s'", file, 0);
+        return;
+    }
     for (int k = 0; k < variables->n; k++)
         fprintf(out, "# variable %lld %s %s %s\n", ids->items[k].i, fields->items[k].s, quantities->items[k].s, units->items[k].s);
     for (int v = 0; v < R * R * R; v++)
