@@ -94,13 +94,14 @@ void CreateVolumeFromOneOrMoreResult(char *exportToFileName, L *packed, char *pa
         L *min = CreateListCpp(), *max = CreateListCpp();
         int taken = 0;
         for (t = samples; t < end; t++)
-            for (int c = 0; takes(k, t) && c < t->n; c++, taken = 1)
-            {
-                if (c == min->n)
-                    add(min, (Slot){ .d = t->v[c] }), add(max, (Slot){ .d = t->v[c] });
-                min->items[c].d = t->v[c] < min->items[c].d ? t->v[c] : min->items[c].d;
-                max->items[c].d = t->v[c] > max->items[c].d ? t->v[c] : max->items[c].d;
-            }
+            if (takes(k, t))
+                for (int c = 0; c < t->n; c++, taken = 1)
+                {
+                    if (c == min->n)
+                        add(min, (Slot){ .d = t->v[c] }), add(max, (Slot){ .d = t->v[c] });
+                    min->items[c].d = t->v[c] < min->items[c].d ? t->v[c] : min->items[c].d;
+                    max->items[c].d = t->v[c] > max->items[c].d ? t->v[c] : max->items[c].d;
+                }
         if (!taken)
             error(*errors, "No sample of '%s' in result set %u", fields->items[k].s, resultSets->items[k].i);
         add(*numComponents, (Slot){ .i = min->n });
@@ -128,10 +129,11 @@ void CreateVolumeFromOneOrMoreResult(char *exportToFileName, L *packed, char *pa
         for (int k = 0; k < variables->n; k++)
         {
             Sample *nearest = 0;
-            double best = 1e300, d;
+            double best = 1e300;
             for (t = samples; t < end; t++)
-                if (d = 0, takes(k, t))
+                if (takes(k, t))
                 {
+                    double d = 0;
                     for (int j = 0; j < 3; j++)
                         d += (t->p[j] - c[j]) * (t->p[j] - c[j]);
                     if (d < best)
