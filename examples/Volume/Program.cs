@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Ans.Interop.Graphics;
 using Melmedex.DataInterfaces;
 using Melmedex.Study.Core.Common.Post;
