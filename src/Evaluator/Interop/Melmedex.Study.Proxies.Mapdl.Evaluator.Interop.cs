@@ -163,10 +163,9 @@ namespace Melmedex.Study.Proxies.Mapdl.Evaluator.Interop
                 managedRefDataBody.Add(managedRefData._ExpansionId);
             }
             var packed = PackBoundsIntoListCpp(boundsOrigin, boundsHalfExtent, boundsBasisX, boundsBasisY, boundsBasisZ);
-            var unit = boundsLengthUnit;
 
             VoxelizeOneOrMoreResult_External(exportToFileName,
-                packed.Component, unit,
+                packed.Component, boundsLengthUnit,
                 new ListCpp<uint>(variableData.Select(v => v.Id)).Component,
                 new ListCpp<string>(variableData.Select(v => v.FieldName)).Component,
                 new ListCpp<string>(variableData.Select(v => v.QuantityName)).Component,
