@@ -154,13 +154,13 @@ namespace Melmedex.Study.Proxies.Mapdl.Evaluator.Interop
             IList<double> boundsOrigin, IList<double> boundsHalfExtent,
             IList<double> boundsBasisX, IList<double> boundsBasisY, IList<double> boundsBasisZ)
         {
-            var managedRefDataBody = new ListCpp<int>();
+            var packedScopingRefData = new ListCpp<int>();
             foreach (var managedRefData in scopingRefData)
             {
-                managedRefDataBody.Add((int)managedRefData._Type);
-                managedRefDataBody.Add(managedRefData._ReferenceId);
-                managedRefDataBody.Add(managedRefData._BodyId);
-                managedRefDataBody.Add(managedRefData._ExpansionId);
+                packedScopingRefData.Add((int)managedRefData._Type);
+                packedScopingRefData.Add(managedRefData._ReferenceId);
+                packedScopingRefData.Add(managedRefData._BodyId);
+                packedScopingRefData.Add(managedRefData._ExpansionId);
             }
             var packed = PackBoundsIntoListCpp(boundsOrigin, boundsHalfExtent, boundsBasisX, boundsBasisY, boundsBasisZ);
 
@@ -174,7 +174,7 @@ namespace Melmedex.Study.Proxies.Mapdl.Evaluator.Interop
                 new ListCpp<int>(variableData.Select(v => GetLocationDataType(v.ResultDataType, v.UseNodalAveraging))).Component,
                 new ListCpp<int>(variableData.Select(v => (v.UseNodalAveraging ? 1 : 0))).Component,
                 resultFileName,
-                managedRefDataBody.Component, unitSystem, regionCatalog.Component,
+                packedScopingRefData.Component, unitSystem, regionCatalog.Component,
                 out var numComponentsComponent, out var minComponentsComponent, out var maxComponentsComponent, out var errorsComponent);
 
             var numComponents = new ListCpp<uint>(numComponentsComponent);
