@@ -183,7 +183,7 @@ namespace Melmedex.Study.Proxies.Mapdl.Evaluator.Interop
 
             var errors = new ListCpp<string>(errorsComponent);
             var variables = numComponents.Select(
-                (id, index) => new OutVariableData(numComponents[index],
+                (count, index) => new OutVariableData(count,
                     new ListCpp<double>(minComponents[index]),
                     new ListCpp<double>(maxComponents[index]))
             ).ToList();
