@@ -172,7 +172,7 @@ namespace Melmedex.Study.Proxies.Mapdl.Evaluator.Interop
                 new ListCpp<string>(variableData.Select(v => v.Unit)).Component,
                 new ListCpp<uint>(variableData.Select(v => v.ResultSet)).Component,
                 new ListCpp<int>(variableData.Select(v => GetLocationDataType(v.ResultDataType, v.UseNodalAveraging))).Component,
-                new ListCpp<int>(variableData.Select(v => (v.UseNodalAveraging ? 1 : 0))).Component,
+                new ListCpp<int>(variableData.Select(v => v.UseNodalAveraging ? 1 : 0)).Component,
                 resultFileName,
                 packedScopingRefData.Component, unitSystem, regionCatalog.Component,
                 out var numComponentsComponent, out var minComponentsComponent, out var maxComponentsComponent, out var errorsComponent);
